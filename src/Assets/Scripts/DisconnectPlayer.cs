@@ -21,6 +21,7 @@ public class DisconnectPlayer : MonoBehaviour
         if (start)
         {
             CallForceAllOffline();
+            GetComponent<NetworkManager>().OnClientDisconnectCallback -= CallForceDisconnectPlayer;
             GetComponent<NetworkManager>().OnClientDisconnectCallback += CallForceDisconnectPlayer;
         }
     }

@@ -7,7 +7,7 @@ public class Host : MonoBehaviour
     // Start is called before the first frame update
     void Start()
     {
-        host = "203.0.113.10";
+        host = System.Environment.GetEnvironmentVariable("GAME_HOST") ?? "203.0.113.10";
     }
 
     // Update is called once per frame
