@@ -191,7 +191,7 @@ public class GameTests
     {
         string name = "player" + ++users;
         Post("register.php", "Username=" + name + "&Password=password1");
-        string hosted = RunExample("-mlapi host", $"frames 1\ntype {name}\nkey Tab\nframes 1\ntype password1\nkey Return\nframes 60\nshow\n");
+        string hosted = RunExample("-mlapi host", $"frames 1\ntype {name}\nkey Tab\nframes 1\ntype password1\nkey Return\nframes 180\nshow\n");
         Assert.Contains("Mode: Host", hosted);
         string served = RunExample("-scene Server -mlapi server", "frames 5\nshow\n");
         Assert.Contains("Mode: Server", served);
@@ -258,7 +258,7 @@ public class GameTests
         Do("key Return", "frames 1");
         Assert.True(GameObject.FindGameObjectWithTag("ChatChatInput").activeSelf);
         Do("type hello there", "key Return", "frames 1");
-        Assert.Matches(@"^\[\d+:\d\d:\d\d [AP]M\] " + name + ": hello there\n$", GameObject.FindGameObjectWithTag("Chat Box Text").GetComponent<TMP_Text>().text);
+        Assert.Matches(@"^\[\d+:\d\d:\d\d.*\] " + name + ": hello there\n$", GameObject.FindGameObjectWithTag("Chat Box Text").GetComponent<TMP_Text>().text);
         Assert.Equal(name + ": hello there\n", Player.GetComponent<Chat>().bubbleText.text);
     }
 

@@ -16,6 +16,7 @@ namespace Unity.Netcode
         public bool IsServer { get; private set; }
         public bool IsClient { get; private set; }
         public bool IsHost => IsServer && IsClient;
+        // In one process the local client has the server's id.
         public ulong LocalClientId => 0;
         public event Action<ulong> OnClientDisconnectCallback;
         readonly Dictionary<ulong, GameObject> spawned = new Dictionary<ulong, GameObject>();

@@ -130,7 +130,11 @@ namespace UnityEngine
         }
 
         public static Vector2 down => new Vector2(0, -1);
-        public static Vector2 Lerp(Vector2 a, Vector2 b, float t) => a + (b + a * -1) * Math.Clamp(t, 0, 1);
+        public static Vector2 Lerp(Vector2 a, Vector2 b, float t)
+        {
+            t = Math.Clamp(t, 0, 1);
+            return new Vector2(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t);
+        }
         public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
         public static Vector2 operator *(Vector2 a, float d) => new Vector2(a.x * d, a.y * d);
         public static implicit operator Vector3(Vector2 v) => new Vector3(v.x, v.y, 0);

@@ -56,7 +56,7 @@ namespace UnityEngine
             Input.down.UnionWith(Input.pressed);
             Input.pressed.Clear();
             var live = Live().ToList();
-            foreach (var c in live.Where(c => !c.started))
+            foreach (var c in live.Where(c => !c.started && Ready(c)))
             {
                 c.started = true;
                 Send(c, "Start");
