@@ -140,14 +140,12 @@ namespace UnityEngine
             var key = (c.GetType(), message);
             if (!messages.TryGetValue(key, out var method))
             {
-                messages[key] = method = c.GetType().GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                method = c.GetType().GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                messages[key] = method = method?.GetParameters().Length == args.Length ? method : null;
             }
             try
             {
-                if (method?.GetParameters().Length == args.Length)
-                {
-                    method.Invoke(c, args);
-                }
+                method?.Invoke(c, args);
             }
             catch (TargetInvocationException e)
             {
