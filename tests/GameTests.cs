@@ -1,6 +1,7 @@
 // The game's jobs, each through the scripts as the example joins them, against the stand-in web server on 127.0.0.1.
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -106,6 +107,21 @@ public class GameTests
         Do("frames 1", "click " + mode, "frames 2");
         Until(() => mode == "Client" || !NetworkManager.Singleton.GetComponent<DisconnectPlayer>().start);
         return name;
+    }
+
+    // Plays as on a computer set to the given culture.
+    static void As(string culture, Action play)
+    {
+        var own = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo(culture);
+        try
+        {
+            play();
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = own;
+        }
     }
 
     static string RunExample(string args, string input)
@@ -260,6 +276,9 @@ public class GameTests
         Do("type hello there", "key Return", "frames 1");
         Assert.Matches(@"^\[\d+:\d\d:\d\d.*\] " + name + ": hello there\n$", GameObject.FindGameObjectWithTag("Chat Box Text").GetComponent<TMP_Text>().text);
         Assert.Equal(name + ": hello there\n", Player.GetComponent<Chat>().bubbleText.text);
+        string russian = "Привет всем! Кто-нибудь хочет пойти в лес со мной? Встречаемся у портала через пять минут.";
+        Do("type " + russian, "key Return", "frames 1");
+        Assert.EndsWith("] " + name + ": " + russian + "\n", GameObject.FindGameObjectWithTag("Chat Box Text").GetComponent<TMP_Text>().text);
     }
 
     [Fact]
@@ -268,15 +287,21 @@ public class GameTests
         Play("Host");
         var chat = Player.GetComponent<Chat>();
         typeof(Chat).GetField("timeout", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(chat, 1);
-        Do("key Return", "frames 1", "type hi", "key Return", "frames 1", "key Return", "frames 1");
+        As("de-DE", () => Do("key Return", "frames 1", "type hi", "key Return", "frames 1", "key Return", "frames 1"));
         Assert.Null(GameObject.FindGameObjectWithTag("ChatChatInput"));
         Assert.True(PlayerMovement.canMove);
         Do("key Return", "frames 1", "key RightArrow", "frames 1");
         Assert.Null(GameObject.FindGameObjectWithTag("ChatChatInput"));
         Assert.NotEqual("", chat.bubbleText.text);
+        // A remote player's bubble lasts until the end time that its player sent, read in another culture.
+        Do("join 5", "frames 1", "rpc 5 SendMsgServerRpc carol: hi");
+        As("th-TH", () => Do("rpc 5 UpdateEndTimeServerRpc " + chat.networkEndTime.Value, "frames 1"));
+        var copy = GameObject.FindGameObjectsWithTag("character").Single(p => p != Player).GetComponent<Chat>();
+        Assert.Equal("carol: hi", copy.bubbleText.text);
         Thread.Sleep(1000);
-        Run(1);
+        As("th-TH", () => Run(1));
         Assert.Equal("", chat.bubbleText.text);
+        Assert.Equal("", copy.bubbleText.text);
     }
 
     [Fact]
@@ -285,10 +310,13 @@ public class GameTests
         Play("Host");
         Do("axis 1");
         Run(140);
-        Do("axis 0", "key UpArrow");
-        Until(() => Scene == "Forest");
+        As("de-DE", () =>
+        {
+            Do("axis 0", "key UpArrow");
+            Until(() => Scene == "Forest");
+        });
         Run(1);
-        Assert.Equal("(15.00, 0.00, 0.00)", Player.transform.position.ToString());
+        Assert.Equal("(14.50, 0.00, 0.00)", Player.transform.position.ToString());
         Assert.Single(GameObject.FindGameObjectsWithTag("NetworkManager"));
         Assert.Single(GameObject.FindGameObjectsWithTag("In Game UI"));
     }

@@ -58,6 +58,8 @@ public class SystemMenu : MonoBehaviour
         // registers the method, but you wont find the method, since it becomes private, you cant link the
         // list of game objects with events dont try anymore!
         SceneManager.LoadScene("LoginMenu");
+        // find the characters now, the local one spawns after this menu's Awake
+        players = GameObject.FindGameObjectsWithTag("character");
         // this loop ensures the client sees no one other than his character
         // if the server looks into their hand for more objects, the server and client do not match!
         foreach (GameObject idx in players)
@@ -69,7 +71,7 @@ public class SystemMenu : MonoBehaviour
             // cross the loader management scene into other scenes, a new context needs to be created
             // in a new scene since the player has been destroyed! non-destroyed clients cant referal to
             // the player, since the player doesnt exist, and is destroyed
-            if (idx.GetComponentInChildren<TMP_Text>().text == MainMenu.Username)
+            if (idx.GetComponentInChildren<TMP_Text>(true).text == MainMenu.Username)
             {
                 // destroys the chosen cahracter tied to his username aka username
                 // destroys only the chosen character aka has to find his name through

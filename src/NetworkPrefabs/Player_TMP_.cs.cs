@@ -20,7 +20,7 @@ public class Chat : NetworkBehaviour
     public GameObject chatScrollRectObject;
     public TextMeshPro bubbleText;
     public string input;
-    public NetworkVariable<FixedString128Bytes> networkUserChatMsg = new NetworkVariable<FixedString128Bytes>();
+    public NetworkVariable<FixedString512Bytes> networkUserChatMsg = new NetworkVariable<FixedString512Bytes>();
     // when spawned access network variables attached event
     DateTime startTime, endTime;
     // timeout is the total time until players bubble disappears!
@@ -52,7 +52,9 @@ public class Chat : NetworkBehaviour
                 // for player to send chats and what chat
                 // is displayed is the player enabled
                 // these prefabs are disabled by default
-                chatInputObject = GameObject.FindGameObjectWithTag("ChatChatInput");
+                // keep the input once found, the search skips it once it is disabled
+                if (chatInputObject == null)
+                    chatInputObject = GameObject.FindGameObjectWithTag("ChatChatInput");
                 if (chatInputObject.activeSelf == true)
                     chatInputObject.SetActive(false);
 
@@ -122,8 +124,9 @@ public class Chat : NetworkBehaviour
                         // when timeout, the time is done and bubble should close!
                         // send the end time to the server, and as a result server will apply to all
                         // players!
+                        // in round-trip form, which any culture and time zone reads alike
                         endTime = startTime.AddSeconds(timeout);
-                        UpdateEndTimeServerRpc(endTime.ToString());
+                        UpdateEndTimeServerRpc(endTime.ToString("o"));
                         SendMsgServerRpc(input);
                         Debug.Log(input);
                         // select input field to reselect when chat is repeatedly used and not stuck
@@ -189,7 +192,7 @@ public class Chat : NetworkBehaviour
     {
         networkUserChatMsg.OnValueChanged -= OnChatBoxTextChanged;
     }
-    public void OnChatBoxTextChanged(FixedString128Bytes prev, FixedString128Bytes current)
+    public void OnChatBoxTextChanged(FixedString512Bytes prev, FixedString512Bytes current)
     {
         // if not client, dont execute the function and return
         if (!IsClient) return;

@@ -70,8 +70,8 @@ namespace UnityEngine
         public T[] GetComponents<T>() => components.OfType<T>().ToArray();
 
         // The object itself first, even when inactive (as in Unity), then its active children in order.
-        public T GetComponentInChildren<T>() where T : class => GetComponent<T>()
-            ?? transform.children.Where(c => c.gameObject.active).Select(c => c.gameObject.GetComponentInChildren<T>()).FirstOrDefault(c => c != null);
+        public T GetComponentInChildren<T>(bool includeInactive = false) where T : class => GetComponent<T>()
+            ?? transform.children.Where(c => includeInactive || c.gameObject.active).Select(c => c.gameObject.GetComponentInChildren<T>(includeInactive)).FirstOrDefault(c => c != null);
 
         public T GetComponentInParent<T>() where T : class => GetComponent<T>() ?? transform.parent?.gameObject.GetComponentInParent<T>();
 
@@ -88,7 +88,7 @@ namespace UnityEngine
         internal bool awake, started;
 
         public T GetComponent<T>() => gameObject.GetComponent<T>();
-        public T GetComponentInChildren<T>() where T : class => gameObject.GetComponentInChildren<T>();
+        public T GetComponentInChildren<T>(bool includeInactive = false) where T : class => gameObject.GetComponentInChildren<T>(includeInactive);
         public T GetComponentInParent<T>() where T : class => gameObject.GetComponentInParent<T>();
     }
 

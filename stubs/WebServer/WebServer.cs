@@ -28,7 +28,7 @@ public static class WebServer
     static readonly Dictionary<(string, string), string> spawns = new Dictionary<(string, string), string>
     {
         [("Town", "1")] = "-12\t0\t0",
-        [("Forest", "1")] = "15\t0\t0",
+        [("Forest", "1")] = "14.5\t0\t0",
     };
 
     public static void Main(string[] args)

@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using Unity.Netcode;
 using UnityEngine.SceneManagement;
@@ -78,7 +79,7 @@ public class Portal : NetworkBehaviour
                 string y = www.downloadHandler.text.Split('\t')[2];
                 string z = www.downloadHandler.text.Split('\t')[3];
                 
-                PlayerMovement.newCoords = new Vector3(float.Parse(x), float.Parse(y), float.Parse(z));
+                PlayerMovement.newCoords = new Vector3(float.Parse(x, CultureInfo.InvariantCulture), float.Parse(y, CultureInfo.InvariantCulture), float.Parse(z, CultureInfo.InvariantCulture));
                 SceneManager.LoadScene(map);
                 
             }
