@@ -69,7 +69,8 @@ namespace UnityEngine
         public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
         public T[] GetComponents<T>() => components.OfType<T>().ToArray();
 
-        // The object itself first, even when inactive (as in Unity), then its active children in order.
+        // The object itself first, even when inactive (as in Unity), then its active children in order, or all of them
+        // when inactive ones are asked for.
         public T GetComponentInChildren<T>(bool includeInactive = false) where T : class => GetComponent<T>()
             ?? transform.children.Where(c => includeInactive || c.gameObject.active).Select(c => c.gameObject.GetComponentInChildren<T>(includeInactive)).FirstOrDefault(c => c != null);
 
