@@ -135,7 +135,7 @@ public class CameraController : NetworkBehaviour
             }
             t += Time.deltaTime / timeToReachTarget;
             cameraObject.transform.position = Vector2.Lerp(cameraObject.transform.position, target, t);
-            cameraObject.transform.position = cameraObject.transform.position = new Vector3(cameraObject.transform.position.x, cameraObject.transform.position.y, -10.3f);
+            cameraObject.transform.position = new Vector3(cameraObject.transform.position.x, cameraObject.transform.position.y, -10.3f);
         }
     }
 }
