@@ -62,7 +62,7 @@ public class SystemMenu : MonoBehaviour
         players = GameObject.FindGameObjectsWithTag("character");
         // this loop ensures the client sees no one other than his character
         // if the server looks into their hand for more objects, the server and client do not match!
-        foreach (GameObject idx in players)
+        foreach (GameObject player in players)
         {
             // destroy just the character, and anything that calls this character
             // destroying this, all other entities or nested items will be destroy too!
@@ -71,12 +71,12 @@ public class SystemMenu : MonoBehaviour
             // cross the loader management scene into other scenes, a new context needs to be created
             // in a new scene since the player has been destroyed! non-destroyed clients cant referal to
             // the player, since the player doesnt exist, and is destroyed
-            if (idx.GetComponentInChildren<TMP_Text>(true).text == MainMenu.Username)
+            if (player.GetComponentInChildren<TMP_Text>(true).text == MainMenu.Username)
             {
                 // destroys the chosen cahracter tied to his username aka username
                 // destroys only the chosen character aka has to find his name through
                 // all the character prefab types!
-                Destroy(idx);
+                Destroy(player);
                 break;
             }
         }

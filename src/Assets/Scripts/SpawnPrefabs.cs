@@ -29,8 +29,8 @@ public class SpawnPrefabs : MonoBehaviour
         SetDontDestroyOnLoad("In Game UI");
     }
 
-    private void SetDontDestroyOnLoad(string gameobject)
+    private void SetDontDestroyOnLoad(string objectTag)
     {
-        DontDestroyOnLoad(GameObject.FindGameObjectWithTag(gameobject));
+        DontDestroyOnLoad(GameObject.FindGameObjectWithTag(objectTag));
     }
 }
