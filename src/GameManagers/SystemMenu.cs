@@ -19,7 +19,6 @@ public class SystemMenu : MonoBehaviour
     {
         // ensures the network manager exists upon the start of this component!
         networkManager = GameObject.FindGameObjectWithTag("NetworkManager");
-        players = GameObject.FindGameObjectsWithTag("character");
         ui = GameObject.FindGameObjectWithTag("In Game UI");
     }
 
